@@ -1,0 +1,9 @@
+using System;
+
+namespace ZalmeNo.Internal
+{
+    public static class Cfg
+    {
+        public static string PathInfoFolder { get; set; } = AppDomain.CurrentDomain.BaseDirectory;
+    }
+}
