@@ -10,11 +10,14 @@ namespace SolreTec.Common.Internal.Client
 {
     public class IpResolveGetter
     {
+        public string DnsServer { get; set; } = "8.8.8.8";
+        public int DnsPort { get; set; } = 53;
+
         public IObservable<List<ServerAddressData>> SelectIps(List<ZalmeNo.ServerDataConnection> connections,
             List<ServerAddressData> list)
         {
             return connections.ToObservable()
-                .SelectMany(address => ResolveWithTimeout(address.AddressTcp, "8.8.8.8")
+                .SelectMany(address => ResolveWithTimeout(address.AddressTcp, DnsServer, DnsPort)
                     .CatchIgnore((SocketException _) => Observable.Return(new List<IPAddress>()))
                     .Select(ips =>
                     {
