@@ -18,10 +18,11 @@ namespace SolreTec.Common.Internal.Client
         {
             return connections.ToObservable()
                 .SelectMany(address => ResolveWithTimeout(address.AddressTcp, DnsServer, DnsPort)
-                    .CatchIgnore((SocketException _) => Observable.Return(new List<IPAddress>()))
+                    .Catch((SocketException _) => Observable.Return(new List<IPAddress>()))
                     .Select(ips =>
                     {
-                        if (ips.Count == 0) ips = new List<IPAddress> {IPAddress.Parse(address.AddressTcp)};
+                        if (ips.Count == 0 && IPAddress.TryParse(address.AddressTcp, out var literal))
+                            ips = new List<IPAddress> {literal};
                         // Если один IPv4 - дефолтный, но в домене много, то есть смысл всех перебрать
                         // в итоге список доменов пополнится как полезной резервной информацией
                         foreach (var ip in ips)

@@ -39,11 +39,11 @@ namespace SolreTec.Common.Internal.Client.Tests
             Assert.True(listening.Wait(5000));
             var known = new ServerAddressData {Address = "games.test", Ip = "192.0.2.2", Port = 7000};
 
-            var list = SelectIps(new List<ServerAddressData> {known}, "games.test", "198.51.100.7");
+            var list = SelectIps(new List<ServerAddressData> {known}, "games.test", "missing.test", "198.51.100.7");
 
             Assert.Equal(new[] {"192.0.2.2", "192.0.2.1", "198.51.100.7"}, list.Select(d => d.Ip));
             Assert.Equal(new[] {"games.test", "games.test", "198.51.100.7"}, list.Select(d => d.Address));
-            Assert.Equal(new[] {7000, 7000, 7001}, list.Select(d => d.Port));
+            Assert.Equal(new[] {7000, 7000, 7002}, list.Select(d => d.Port));
         }
 
         [Fact]

@@ -43,10 +43,10 @@ namespace UniRx
             return Rx.LastAsync(source);
         }
 
-        public static IObservable<T> CatchIgnore<T, TException>(this IObservable<T> source,
-            Func<TException, IObservable<T>> errorAction) where TException : Exception
+        public static IObservable<T> Catch<T, TException>(this IObservable<T> source,
+            Func<TException, IObservable<T>> errorHandler) where TException : Exception
         {
-            return Rx.Catch(source, errorAction);
+            return Rx.Catch(source, errorHandler);
         }
     }
 
