@@ -20,8 +20,8 @@ namespace SolreTec.Common.Internal.Client
         {
             GameUtils.UpdateDeviceInfo(rtp);
 
-            var _rtp = ZalmeNo.Settings.Model.GetString("RTP", null);
-            if (!string.IsNullOrEmpty(_rtp) && !string.IsNullOrEmpty(rtp) && _rtp != rtp)
+            var savedRtp = ZalmeNo.Settings.Model.GetString("RTP", null);
+            if (!string.IsNullOrEmpty(savedRtp) && !string.IsNullOrEmpty(rtp) && savedRtp != rtp)
             {
                 ZalmeNo.Settings.Invoke("OnPilotEvent", new PPilotEvent
                 {
