@@ -88,10 +88,9 @@ namespace SolreTec.Common.Internal.Client
             var idBytes = new byte[2];
             using (var rng = System.Security.Cryptography.RandomNumberGenerator.Create())
                 rng.GetBytes(idBytes);
-            ushort id = (ushort) ((idBytes[0] << 8) | idBytes[1]);
             var header = new List<byte>
             {
-                (byte) (id >> 8), (byte) (id & 0xFF), // ID
+                idBytes[0], idBytes[1], // ID
                 0x01, 0x00, // Flags: standard query
                 0x00, 0x01, // Questions = 1
                 0x00, 0x00, // Answer RRs = 0
