@@ -83,7 +83,7 @@ namespace SolreTec.Common.Internal.Client
         [Serializable]
         public class NetworkAdapter
         {
-            [YamlDotNet.Serialization.YamlIgnore]
+            [YamlIgnore]
             public NetworkInterface Adapter;
 
             public string Id { get; set; }
@@ -121,7 +121,7 @@ namespace SolreTec.Common.Internal.Client
             public override string ToString()
             {
                 return $"{nameof(Id)}: {Id}, {nameof(Name)}: {Name}, {nameof(Description)}: {Description}" +
-                       $", {nameof(Type)}: {Type}, {nameof(Mac)}: {Mac}, Status={OperationalStatus.ToString()}";
+                       $", {nameof(Type)}: {Type}, {nameof(Mac)}: {Mac}, Status={OperationalStatus}";
             }
         }
 
